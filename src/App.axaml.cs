@@ -1,0 +1,37 @@
+using System.Diagnostics.CodeAnalysis;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Templates;
+using Avalonia.Markup.Xaml;
+using Avalonia.Styling;
+using Avalonia.Themes.Fluent2;
+using PdfApp.Localization;
+using PdfApp.ViewModels;
+using PdfApp.Views;
+
+namespace PdfApp;
+
+public partial class App : Application
+{
+    public override void Initialize()
+    {
+        // The XAML is loaded first so application resources exist before localisation starts.
+        AvaloniaXamlLoader.Load(this);
+        Loc.Initialize();
+    }
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            // Only the classic desktop lifetime gets a window; other lifetimes start without one.
+            desktop.MainWindow = new MainWindow
+            {
+                DataContext = new MainViewModel()
+            };
+        }
+
+        base.OnFrameworkInitializationCompleted();
+    }
+}
