@@ -26,10 +26,14 @@ public partial class App : Application
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             // Only the classic desktop lifetime gets a window; other lifetimes start without one.
-            desktop.MainWindow = new MainWindow
+            var main = new MainViewModel();
+            var window = new MainWindow
             {
-                DataContext = new MainViewModel()
+                DataContext = main
             };
+            desktop.MainWindow = window;
+            main.Open(desktop.Args ?? []);
+            SingleInstance.Listen(window.Receive);
         }
 
         base.OnFrameworkInitializationCompleted();

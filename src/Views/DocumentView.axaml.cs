@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace PdfApp.Views;
+
+public partial class DocumentView : UserControl
+{
+    public DocumentView()
+    {
+        InitializeComponent();
+    }
+}
