@@ -32,7 +32,9 @@ public partial class MainWindow : Window
         if (DataContext is not MainViewModel main) return;
         main.PropertyChanged += (_, args) =>
         {
-            if (args.PropertyName == nameof(MainViewModel.Recent)) FillRecent();
+            // Posted, so that a click on a recent entry ends (and closes the menu) before the
+            // entries are replaced.
+            if (args.PropertyName == nameof(MainViewModel.Recent)) Dispatcher.UIThread.Post(FillRecent);
         };
         FillRecent();
     }

@@ -69,6 +69,7 @@ public class DocumentTests
         var copy = Path.Combine(TestSetup.ConfigHome, "copy.pdf");
         File.Copy(Pdf, copy, true);
         main.Open([copy]);
+        Dispatcher.UIThread.RunJobs();
         var recent = window.FindControl<MenuItem>("RecentMenu")!;
 
         var first = (MenuItem)recent.Items[0]!;
@@ -77,8 +78,10 @@ public class DocumentTests
         Assert.Equal(2, main.Documents.Count);
 
         File.Delete(copy);
+        Dispatcher.UIThread.RunJobs();
         first = (MenuItem)recent.Items[0]!;
         first.Command!.Execute(first.CommandParameter);
+        Dispatcher.UIThread.RunJobs();
         Assert.Equal(2, main.Documents.Count);
         Assert.Contains(copy, main.Error);
         Assert.DoesNotContain(recent.Items, i => i is MenuItem m && Equals(m.Header, copy));
@@ -86,6 +89,7 @@ public class DocumentTests
         var clear = (MenuItem)recent.Items.Last()!;
         Assert.Equal("Clear list", clear.Header);
         clear.Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
         Assert.Empty(RecentFiles.Load());
         Assert.Equal(2, recent.Items.Count);
     }
