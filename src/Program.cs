@@ -94,8 +94,14 @@ public static class SingleInstance
             pipe.Connect(5000);
             var data = System.Text.Encoding.UTF8.GetBytes(Header + "\n" + string.Join("\n", paths));
             // The listener discards anything over MaxMessage, so an oversized list is opened here
-            // instead.
-            if (data.Length > MaxMessage) return false;      // caller launches instead
+            // instead; the handle of the mutex this process does not own is released, so it does
+            // not listen.
+            if (data.Length > MaxMessage)
+            {
+                _mutex.Dispose();
+                _mutex = null;
+                return false;                                // caller launches instead
+            }
             pipe.Write(data);
             pipe.Flush();
 
