@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.IO.Pipes;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Avalonia;
 
@@ -46,7 +51,7 @@ public static class SingleInstance
     {
         // Two sessions of one user get different names, so each desktop keeps its own instance.
         var session = OperatingSystem.IsWindows()
-            ? System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString()
+            ? Process.GetCurrentProcess().SessionId.ToString()
             : Environment.GetEnvironmentVariable("WAYLAND_DISPLAY") + "|" + Environment.GetEnvironmentVariable("DISPLAY");
         var key = $@"{Environment.UserDomainName}\{Environment.UserName}|{session}|{Settings.PackageFamily}";
         // Twenty hex characters of the SHA-256 keep the mutex and pipe name short and free of path
@@ -62,7 +67,7 @@ public static class SingleInstance
         {
             // Creating the mutex doubles as the test; if creation throws, this process just starts
             // normally.
-            _mutex = new System.Threading.Mutex(true, Name, out var first);
+            _mutex = new Mutex(true, Name, out var first);
             if (first) return false;
         }
         catch
@@ -72,13 +77,13 @@ public static class SingleInstance
 
         // Normalise relative paths - the second instance may live in a different working
         // directory.
-        var paths = new System.Collections.Generic.List<string>();
+        var paths = new List<string>();
         foreach (var a in args)
         {
             string full;
             // Arguments that are not valid paths are dropped instead of failing the whole
             // hand-over.
-            try { full = System.IO.Path.GetFullPath(a); }
+            try { full = Path.GetFullPath(a); }
             catch { continue; }
             paths.Add(full);
         }
@@ -88,11 +93,11 @@ public static class SingleInstance
             // Minus one lets any process take the foreground, since the owner's process id is not
             // known here.
             if (OperatingSystem.IsWindows()) AllowSetForegroundWindow(-1);
-            using var pipe = new System.IO.Pipes.NamedPipeClientStream(".", Name,
-                System.IO.Pipes.PipeDirection.Out, System.IO.Pipes.PipeOptions.CurrentUserOnly);
+            using var pipe = new NamedPipeClientStream(".", Name,
+                PipeDirection.Out, PipeOptions.CurrentUserOnly);
             // Waits at most five seconds for the running instance to open its pipe.
             pipe.Connect(5000);
-            var data = System.Text.Encoding.UTF8.GetBytes(Header + "\n" + string.Join("\n", paths));
+            var data = Encoding.UTF8.GetBytes(Header + "\n" + string.Join("\n", paths));
             // The listener discards anything over MaxMessage, so an oversized list is opened here
             // instead; the handle of the mutex this process does not own is released, so it does
             // not listen.
@@ -121,7 +126,7 @@ public static class SingleInstance
                     _mutex = null;
                 }
             }
-            catch (System.Threading.AbandonedMutexException) { /* ownership acquired - keep it */ }
+            catch (AbandonedMutexException) { /* ownership acquired - keep it */ }
             catch
             {
                 _mutex = null;
@@ -132,10 +137,10 @@ public static class SingleInstance
 
     private const string Header = "RIZMA1";
     private const int MaxMessage = 64 * 1024;
-    private static System.Threading.Mutex _mutex;
+    private static Mutex _mutex;
 
     // Instance that owns the mutex: accepts connections and passes lists of files.
-    public static void Listen(Action<System.Collections.Generic.IReadOnlyList<string>> received)
+    public static void Listen(Action<IReadOnlyList<string>> received)
     {
         // Only the process that created the mutex listens.
         if (_mutex == null) return;
@@ -150,11 +155,11 @@ public static class SingleInstance
                     using var pipe = new NamedPipeServerStream(Name, PipeDirection.In, 1,
                         PipeTransmissionMode.Byte, PipeOptions.CurrentUserOnly | PipeOptions.Asynchronous);
                     await pipe.WaitForConnectionAsync().ConfigureAwait(false);
-                    using var ms = new System.IO.MemoryStream();
+                    using var ms = new MemoryStream();
                     var chunk = new byte[4096];
                     // A client that stays connected without closing is dropped after five seconds
                     // by the cancellation, caught below.
-                    using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(5));
+                    using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(5));
                     int n;
                     while ((n = await pipe.ReadAsync(chunk, cts.Token).ConfigureAwait(false)) > 0)
                     {
@@ -162,13 +167,12 @@ public static class SingleInstance
                         if (ms.Length > MaxMessage) break;           // noise/attack
                     }
                     if (ms.Length > MaxMessage) continue;
-                    var parts = System.Text.Encoding.UTF8.GetString(ms.ToArray()).Split('\n');
+                    var parts = Encoding.UTF8.GetString(ms.ToArray()).Split('\n');
                     // Messages without the header line are ignored; empty lines, including a
                     // trailing one, are filtered out.
                     if (parts.Length == 0 || parts[0] != Header) continue;
                     // Called on a pool thread, so the callback has to marshal to the UI itself.
-                    received(System.Linq.Enumerable.ToList(
-                        System.Linq.Enumerable.Where(System.Linq.Enumerable.Skip(parts, 1), l => l.Length > 0)));
+                    received(parts.Skip(1).Where(l => l.Length > 0).ToList());
                 }
                 catch
                 {
