@@ -145,9 +145,9 @@ public static class Settings
                 if (!Path.GetFileName(file).Equals("settings.ini", StringComparison.OrdinalIgnoreCase)) continue;
 
                 // Old settings win.
-                var merged = File.ReadAllLines(file).Where(l => l.Contains('=') && !l.TrimStart().StartsWith('[')).ToList();
+                var oldLines = File.ReadAllLines(file).Where(l => l.Contains('=') && !l.TrimStart().StartsWith('[')).ToList();
                 var newLines = File.ReadAllLines(dest).ToList();
-                foreach (var line in merged)
+                foreach (var line in oldLines)
                 {
                     // The prefix includes the equals sign, so a key is matched only as a whole
                     // key.
