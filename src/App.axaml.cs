@@ -1,10 +1,6 @@
-using System.Diagnostics.CodeAnalysis;
 using Avalonia;
-using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Controls.Templates;
 using Avalonia.Markup.Xaml;
-using Avalonia.Styling;
 using PdfApp.Localization;
 using PdfApp.ViewModels;
 using PdfApp.Views;
